@@ -38,7 +38,7 @@ namespace WelvoNor
         /// Dispatches the event to the JavaScript listeners.
         /// </summary>
         /// <param name="data">The event data.</param>
-        public void Dispatch(ReactContext context, object data)
+        public void Dispatch(ReactContext context, object data = null)
         {
            // Emits through the device event emitter, so data reaches every JavaScript listener
            // registered under this name; the context must be non-null.
