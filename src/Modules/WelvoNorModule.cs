@@ -583,7 +583,7 @@ namespace WelvoNor.Modules
             catch (Exception ex)
             {
                 this.logger.Error($"Failed to update media flow state - {ex}");
-                errorCode = WelvoNorModule.ErrorException;
+                errorCode = String.IsNullOrEmpty(errorCode) ? WelvoNorModule.ErrorException : errorCode;
                 error = ex;
             }
             finally
@@ -750,7 +750,7 @@ namespace WelvoNor.Modules
             catch (Exception ex)
             {
                 this.logger.Error($"Failed to get media device list - {ex.Message}");
-                errorCode = WelvoNorModule.ErrorException;
+                errorCode = String.IsNullOrEmpty(errorCode) ? WelvoNorModule.ErrorException : errorCode;
                 error = ex;
             }
             finally
@@ -820,7 +820,7 @@ namespace WelvoNor.Modules
             catch (Exception ex)
             {
                 this.logger.Error($"Failed to get media device list - {ex.Message}");
-                errorCode = WelvoNorModule.ErrorException;
+                errorCode = String.IsNullOrEmpty(errorCode) ? WelvoNorModule.ErrorException : errorCode;
                 error = ex;
             }
             finally
@@ -870,7 +870,7 @@ namespace WelvoNor.Modules
             var debugging = new MediaClientDebuggingCollection();
             // Only "audioLogging" is read. It becomes the "enableAudioDebugging" option in the
             // "audio" group.
-            if (options.HasValues && options.Property("audioLogging").HasValues)
+            if (options.HasValues && options.Property("audioLogging")?.HasValues == true)
             {
                 var audioLogging = new MediaClientDebugOption("audio", "enableAudioDebugging",
                     options.Value<Boolean>("audioLogging"));
