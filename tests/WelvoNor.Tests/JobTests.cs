@@ -270,10 +270,15 @@ namespace WelvoNor.Tests
             harness.Context.OnDestroy();
             Assert.False(harness.Module.IsMediaControllerCreated);
             Assert.True(proxy.IsExpired);
+            Assert.Null(harness.Package.MediaControllerModule);
 
             harness.Init();
             harness.Module.OnReactInstanceDispose();
             Assert.False(harness.Module.IsMediaControllerCreated);
+
+            var disposed = new Harness();
+            disposed.Package.Dispose();
+            Assert.Null(disposed.Package.MediaControllerModule);
         }
     }
 }
