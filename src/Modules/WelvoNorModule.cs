@@ -375,8 +375,18 @@ namespace WelvoNor.Modules
         {
             if (this.mediaClient != null)
             {
-                // Perform external deinitialization...
-                await this.mediaClient.DeinitializeAsync().ConfigureAwait(continueOnCapturedContext: false);
+                // Perform external deinitialization... A throw ends as a failure the client reports:
+                // the client is released and Deinitialized, here carrying the error, is still sent.
+                try
+                {
+                    await this.mediaClient.DeinitializeAsync().ConfigureAwait(continueOnCapturedContext: false);
+                }
+                catch (Exception ex)
+                {
+                    this.logger.Error($"Failed to deinitialize media client library - {ex}");
+                    this.DestroyMediaClient();
+                    new WelvoNorEvent(BlueJeansEventType.Deinitialized).Dispatch(this.Context, ex);
+                }
             }
             else
             {
@@ -864,8 +874,8 @@ namespace WelvoNor.Modules
         [ReactMethod]
         public async void DebugOptions(JObject options)
         {
-            // A null options object does nothing.
-            if (options == null) return;
+            // A null options object, or no client, does nothing.
+            if (options == null || this.mediaClient == null) return;
 
             var debugging = new MediaClientDebuggingCollection();
             // Only "audioLogging" is read. It becomes the "enableAudioDebugging" option in the
@@ -888,8 +898,9 @@ namespace WelvoNor.Modules
         public async void SendAudioDeviceStatistics(JObject jsonData)
         {
             var statistics = SerializationHelpers.ParseAudioDeviceStatistics(jsonData);
-            // Statistics that do not parse are dropped without any report.
-            if (statistics == null) return;
+            // Statistics that do not parse, or that no client can take, are dropped without any
+            // report.
+            if (statistics == null || this.mediaClient == null) return;
 
             await this.mediaClient.SendAudioDeviceStatisticsAsync(statistics).ConfigureAwait(continueOnCapturedContext: false);
         }

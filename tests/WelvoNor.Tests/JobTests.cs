@@ -68,6 +68,15 @@ namespace WelvoNor.Tests
 
             Assert.Equal(new[] { "bluejeansDeinitializing", "bluejeansStateChanged", "bluejeansDeinitialized" }, harness.Names);
             Assert.False(harness.Module.IsMediaControllerCreated);
+
+            // A client whose deinitialization throws is still released, and Deinitialized carries the error.
+            harness.Init().Client.DeinitializingEvent += (sender, e) => throw new InvalidOperationException("Device busy");
+            harness.Take();
+            harness.Module.Deinit();
+
+            Assert.Empty(harness.Errors);
+            Assert.Equal("Device busy", Assert.IsType<InvalidOperationException>(harness.Data("bluejeansDeinitialized")).Message);
+            Assert.False(harness.Module.IsMediaControllerCreated);
         }
 
         [Fact]

@@ -65,13 +65,16 @@ namespace WelvoNor.Tests
         }
 
         [Fact]
-        public void CallsWithoutAClientOrSessionStillSendTheirCompletionEvent()
+        public void CallsWithoutAClientOrSessionDoNotThrowAndStillSendTheirCompletionEvent()
         {
             var harness = new Harness();
 
+            harness.Module.DebugOptions(JObject.Parse("{\"audioLogging\":true}"));
+            harness.Module.SendAudioDeviceStatistics(JObject.Parse("{\"microphoneName\":\"Mic\"}"));
             harness.Module.Disconnect();
             harness.Module.Deinit();
 
+            Assert.Empty(harness.Errors);
             Assert.Equal(new[] { "bluejeansDisconnected", "bluejeansDeinitialized" }, harness.Names);
         }
 
