@@ -141,9 +141,11 @@ namespace WelvoNor
             lock (objectLocker)
             {
                 // Unregisters before clearing the reference; once the field is null the listener
-                // could no longer be removed. The module is dropped here without being disposed.
+                // could no longer be removed. The module is disposed before it is dropped, since a
+                // later Dispose of the package no longer reaches it.
                 this.reactContext?.RemoveLifecycleEventListener(this);
                 this.reactContext = null;
+                this.mediaControllerModule?.Dispose();
                 this.mediaControllerModule = null;
                 this.blueJeansVideoManager = null;
             }

@@ -151,14 +151,15 @@ namespace WelvoNor.Views
 
                 // The old source is detached from the view before it is disposed, so the view
                 // never holds a disposed source. The old source is dropped even if the new stream
-                // cannot be found, which leaves the view empty.
+                // cannot be found, which leaves the view empty; a key that did not parse is not
+                // looked up.
                 var oldMediaStreamFrameSource = view.Source;
                 view.Source = null;
                 oldMediaStreamFrameSource?.Dispose();
 
                 // MediaClient fetches a fresh proxy from the module whenever the cached one has
                 // expired.
-                var mediaStream = this.MediaClient.FindStream(key);
+                var mediaStream = key == null ? null : this.MediaClient.FindStream(key);
                 if (mediaStream == null)
                 {
                     this.logger.Warn($"Failed to set media stream source for [{value}] - Stream not found");
