@@ -320,12 +320,11 @@ namespace WelvoNor.Modules
                     throw new InvalidOperationException("Failed to connect media session - Invalid connection settings were specified...");
                 }
 
-                var newCall =
-                        await this.mediaClient.ConnectAsync(settings)
-                            .ConfigureAwait(continueOnCapturedContext: false);
                 // The session is stored only after ConnectAsync returns. StartPresentation checks
                 // this reference to decide whether a meeting is active.
-                this.mediaSession = newCall;
+                this.mediaSession =
+                        await this.mediaClient.ConnectAsync(settings)
+                            .ConfigureAwait(continueOnCapturedContext: false);
             }
             catch (Exception ex)
             {
@@ -668,8 +667,7 @@ namespace WelvoNor.Modules
 
                 // The promise resolves with the caller's own settings as JSON text, not with the
                 // returned share info.
-                var data = jsonSettings.ToString();
-                promise.Resolve(data);
+                promise.Resolve(jsonSettings.ToString());
             }
             catch (JsonException jsonException)
             {
@@ -1323,8 +1321,7 @@ namespace WelvoNor.Modules
         {
             this.logger.Trace("EVENT: DEVICE_CHANGED");
 
-            var data = e.Data;
-            var jsonData = JsonConvert.SerializeObject(data);
+            var jsonData = JsonConvert.SerializeObject(e.Data);
             new WelvoNorEvent(BlueJeansEventType.MediaDeviceUpdated).Dispatch(this.Context, jsonData);
         }
 

@@ -72,8 +72,7 @@ namespace WelvoNor.Utilities
             // default(int), which is 0.
             try
             {
-                var jsonProperty = obj[key];
-                return jsonProperty.ToObject<T>();
+                return obj[key].ToObject<T>();
             }
             catch (Exception)
             {
@@ -106,8 +105,7 @@ namespace WelvoNor.Utilities
             // instead.
             try
             {
-                var jsonProperty = obj[key];
-                return jsonProperty.ToObject<T>();
+                return obj[key].ToObject<T>();
             }
             catch (Exception)
             {

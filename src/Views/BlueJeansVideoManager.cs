@@ -391,8 +391,7 @@ namespace WelvoNor.Views
 
             // A radius of 6 with a box kernel and performance bias keeps the cost low, since the
             // effect runs on every video frame.
-            BlurEffect blur = new BlurEffect() { Radius=6, RenderingBias=RenderingBias.Performance, KernelType=KernelType.Box };
-            videoSurface.VideoEffect = blur;
+            videoSurface.VideoEffect = new BlurEffect() { Radius=6, RenderingBias=RenderingBias.Performance, KernelType=KernelType.Box };
         }
 
         /// <summary>
