@@ -287,7 +287,7 @@ namespace BlueJeans.MediaClient.Core
         }
 
         internal IMediaStream FindStream(MediaStreamKey key) =>
-            key != null && !this.IsDisposed && this.streams.TryGetValue(key.StreamType, out var info) ? new StandInMediaStream(info) : null;
+            !this.IsDisposed && this.streams.TryGetValue(key.StreamType, out var info) ? new StandInMediaStream(info) : null;
 
         private void ChangeState(MediaClientState newState)
         {
